@@ -1,0 +1,40 @@
+namespace GameAnalyticsSDK
+{
+    /// <summary>
+    /// Plain enums for the GameAnalytics SDK. Their numeric values are fixed.
+    /// </summary>
+    public enum GAErrorSeverity
+    {
+        Undefined = 0,
+        Debug = 1,
+        Info = 2,
+        Warning = 3,
+        Error = 4,
+        Critical = 5
+    }
+
+    public enum GAGender
+    {
+        Undefined = 0,
+        male = 1,
+        female = 2
+    }
+
+    public enum GAProgressionStatus
+    {
+        Undefined = 0,
+        Start = 1,
+        Complete = 2,
+        Fail = 3
+    }
+
+    /// <summary>
+    /// Source adds resources and Sink spends them.
+    /// </summary>
+    public enum GAResourceFlowType
+    {
+        Undefined = 0,
+        Source = 1,
+        Sink = 2
+    }
+}
