@@ -25,8 +25,8 @@ public class PatternData : ScriptableObject
         /// </summary>
         public DifficultyState moveSpeed;
         /// <summary>
-        /// Selects the wave's wait before the next pattern entry. The mid value currently maps to
-        /// minWait.
+        /// Selects the wave's wait before the next pattern entry. The mid value is the middle of
+        /// minWait and maxWait.
         /// </summary>
         public DifficultyState wait;
 

@@ -224,7 +224,7 @@ public class TargetManager : MonoBehaviour
                 waitTime = waveData.minWait;
                 break;
             case PatternData.Target.DifficultyState.mid:
-                waitTime = waveData.minWait;
+                waitTime = (waveData.minWait + waveData.maxWait) / 2;
                 break;
             case PatternData.Target.DifficultyState.max:
                 waitTime = waveData.maxWait;
