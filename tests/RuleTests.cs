@@ -28,16 +28,16 @@ public class RuleTests
     }
 
     [Theory]
-    [InlineData(RuntimePlatform.Android, false, "left", false)]
-    [InlineData(RuntimePlatform.Android, false, "right", true)]
-    [InlineData(RuntimePlatform.Android, true, "left", true)]
-    [InlineData(RuntimePlatform.WindowsEditor, false, "right", false)]
-    [InlineData(RuntimePlatform.WindowsEditor, false, "RightArrow", true)]
-    [InlineData(RuntimePlatform.WindowsEditor, false, "LeftArrow", false)]
-    [InlineData(RuntimePlatform.OSXEditor, true, "Space", true)]
-    public void TheFireInputFollowsThePlatformAndMode(RuntimePlatform platform, bool oneTapShoot, string input, bool fires)
+    [InlineData(RuntimePlatform.Android, false, right, "left", false)]
+    [InlineData(RuntimePlatform.Android, false, right, "right", true)]
+    [InlineData(RuntimePlatform.Android, true, right, "left", true)]
+    [InlineData(RuntimePlatform.WindowsEditor, false, right, "right", false)]
+    [InlineData(RuntimePlatform.WindowsEditor, false, right, "RightArrow", true)]
+    [InlineData(RuntimePlatform.WindowsEditor, false, left, "RightArrow", false)]
+    [InlineData(RuntimePlatform.OSXEditor, true, right, "Space", true)]
+    public void TheFireInputFollowsThePlatformAndMode(RuntimePlatform platform, bool oneTapShoot, PatternData.Target.Side side, string input, bool fires)
     {
-        using Play play = OnePlateThrown(scene => Play.Set(scene.rightAim, "oneTapShoot", oneTapShoot));
+        using Play play = OnePlateThrown(scene => Play.Set(side == right ? scene.rightAim : scene.leftAim, "oneTapShoot", oneTapShoot), side);
         Application.platform = platform;
         if (input == "left" || input == "right")
         {
@@ -73,15 +73,17 @@ public class RuleTests
         Assert.Contains("sound: shot", play.Output);
     }
 
-    [Fact]
-    public void AMissWithPlatesOnBothSidesReloadsTheCrosshairWhosePlateIsCloser()
+    [Theory]
+    [InlineData(right, left)]
+    [InlineData(left, right)]
+    public void AMissWithPlatesOnBothSidesReloadsTheCrosshairWhosePlateIsCloser(PatternData.Target.Side first, PatternData.Target.Side second)
     {
-        using var play = new Play(setup: scene => Play.OnlyPattern(scene, Play.Entry(right, min, min), Play.Entry(left, min, manuel, 2)));
+        using var play = new Play(setup: scene => Play.OnlyPattern(scene, Play.Entry(first, min, min), Play.Entry(second, min, manuel, 2)));
         play.scene.Play();
         Assert.True(play.WaitFor(() => play.throws.Count == 2));
-        play.scene.Tap(false);
-        Assert.Equal(AimManager.AimState.reloading, play.scene.rightAim.aimState);
-        Assert.Equal(AimManager.AimState.ready, play.scene.leftAim.aimState);
+        play.scene.Tap(second == right);
+        Assert.Equal(AimManager.AimState.reloading, (first == right ? play.scene.rightAim : play.scene.leftAim).aimState);
+        Assert.Equal(AimManager.AimState.ready, (first == right ? play.scene.leftAim : play.scene.rightAim).aimState);
     }
 
     [Fact]
