@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -15,7 +14,7 @@ public class JobTests
     [Fact]
     public void LaunchShowsTheSavedBestScoreAndStartsTheSdks()
     {
-        string prefs = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".prefs");
+        string prefs = Play.FreshPrefs();
         PlayerPrefs.path = prefs;
         PlayerPrefs.SetInt("BestScore", 7);
         using var play = new Play(prefs);

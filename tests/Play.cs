@@ -27,7 +27,7 @@ public sealed class Play : IDisposable
     /// </summary>
     public Play(string prefs = null, Action<GameScene> setup = null)
     {
-        this.prefs = prefs ?? Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".prefs");
+        this.prefs = prefs ?? FreshPrefs();
         Console.SetOut(output);
         UnityEngine.Random.InitState(7);
         scene = new GameScene(this.prefs);
@@ -37,6 +37,14 @@ public sealed class Play : IDisposable
         scene.Wait(0);
         TargetManager.RightTargetCreatedEvent += Thrown;
         TargetManager.LeftTargetCreatedEvent += Thrown;
+    }
+
+    /// <summary>
+    /// A PlayerPrefs file no run has used.
+    /// </summary>
+    public static string FreshPrefs()
+    {
+        return Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".prefs");
     }
 
     public string Output => output.ToString();

@@ -89,7 +89,7 @@ public class RuleTests
     [Fact]
     public void BombsComeAtTheBombRateAndPlatesLookLikeTheirLevel()
     {
-        PlayerPrefs.path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".prefs");
+        PlayerPrefs.path = Play.FreshPrefs();
         PlayerPrefs.SetInt("currentLevelIndex", 4);
         using var play = new Play(PlayerPrefs.path, scene => scene.levels[0].bombRate = 50);
         play.scene.Play();
@@ -138,7 +138,7 @@ public class RuleTests
     [Fact]
     public void AfterTheLastLevelOneOfTheLastFiveIsPlayed()
     {
-        PlayerPrefs.path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".prefs");
+        PlayerPrefs.path = Play.FreshPrefs();
         PlayerPrefs.SetInt("currentLevelIndex", 9);
         PlayerPrefs.SetInt("BackgroundLevelIndex", 9);
         using var play = new Play(PlayerPrefs.path, scene =>
