@@ -152,6 +152,11 @@ public class AimManager : MonoBehaviour
             StopCoroutine(moveCoroutine);
         }
 
+        if (poolCoroutine != null)
+        {
+            StopCoroutine(poolCoroutine);
+        }
+
         MissTargetEvent.Invoke();
         OnFire();
         currentTarget.target.SetReloadTarget();
@@ -195,6 +200,11 @@ public class AimManager : MonoBehaviour
 
     public void OnHitTarget()
     {
+        // A hit that ended the wave drops the other crosshair's plate in the same frame.
+        if (currentTarget == null)
+        {
+            return;
+        }
         StopCoroutine(moveCoroutine);
         StopCoroutine(poolCoroutine);
         currentTarget.target.OnHit();

@@ -93,6 +93,7 @@ public class BackgroundManager : MonoBehaviour
         if (newWawe.activeWaveIndex == 0)
         {
             //wavecompleted event hedef kapta çalışıyor bu yüzden en başta verileri siliyorum.
+            foreach (GameObject crack in crackPool) Destroy(crack);
             crackPool.Clear();
         }
     }

@@ -150,12 +150,20 @@ public class GameManager : MonoBehaviour
     }
     private void OnHitBomb(TargetManager.TargetObj obj)
     {
+        if (isGamePlaying == false)
+        {
+            return;
+        }
         StartCoroutine(FinishGame(0));
     }
     #endregion
 
     void OnMissTarget()
     {
+        if (isGamePlaying == false)
+        {
+            return;
+        }
         missTargetCount++;
         int failureCount = currentLevel.targetCount - currentLevel.successCount + 1;
         if (missTargetCount >= failureCount)

@@ -34,6 +34,8 @@ public class TargetManager : MonoBehaviour
 
     private List<TargetObj> targetPool = new List<TargetObj>();
 
+    private Coroutine patternCoroutine;
+
     #endregion
 
     #region Events
@@ -110,8 +112,8 @@ public class TargetManager : MonoBehaviour
     {
         isGamePlaying = false;
 
-        // Drops the pool references without destroying the objects. Inactive ones stay in the
-        // scene and later spawns instantiate fresh ones.
+        // Destroys the pooled objects and empties the pool; later spawns instantiate fresh ones.
+        foreach (TargetObj target in targetPool) Destroy(target.rigid.gameObject);
         targetPool.Clear();
     }
 
@@ -119,6 +121,7 @@ public class TargetManager : MonoBehaviour
     {
         isGamePlaying = false;
 
+        foreach (TargetObj target in targetPool) Destroy(target.rigid.gameObject);
         targetPool.Clear();
     }
 
@@ -126,6 +129,7 @@ public class TargetManager : MonoBehaviour
     {
         isGamePlaying = false;
 
+        foreach (TargetObj target in targetPool) Destroy(target.rigid.gameObject);
         targetPool.Clear();
     }
 
@@ -135,8 +139,12 @@ public class TargetManager : MonoBehaviour
         isGamePlaying = true;
 
         currentLevel = levelData;
-        // Each wave start launches a new loop. The previous loop ends only through isGamePlaying
-        // going false.
+        // Each wave start launches a new loop. The previous loop ends through isGamePlaying going
+        // false; a pattern still waiting from the previous wave is stopped here.
+        if (patternCoroutine != null)
+        {
+            StopCoroutine(patternCoroutine);
+        }
         StartCoroutine(GameLoop());
     }
 
@@ -155,9 +163,8 @@ public class TargetManager : MonoBehaviour
             float getRandomWaitTime = Random.Range(waveData.minWait, waveData.maxWait);
             if (Time.time - lastRandomCreateTime >= getRandomWaitTime + reloadWaitTime)
             {
-                // Random.Range(0, 101) gives 0-100 inclusive, so a patternChange of 0 still
-                // triggers a pattern 1 time in 101.
-                isPattern = Random.Range(0, 101) <= patternChange;
+                // Random.Range(0, 100) gives 0-99, so a patternChange of 0 never triggers a pattern.
+                isPattern = Random.Range(0, 100) < patternChange;
                 if (!isPattern)
                 {
                     float speed = Random.Range(waveData.minSpeed, waveData.maxSpeed);
@@ -175,7 +182,7 @@ public class TargetManager : MonoBehaviour
                 {
                     // lastRandomCreateTime is not updated here. After the pattern, the new
                     // GameLoop starts its timer from negative infinity again.
-                    StartCoroutine(CreatePattern());
+                    patternCoroutine = StartCoroutine(CreatePattern());
                 }
             }
             yield return new WaitForEndOfFrame();
@@ -189,8 +196,8 @@ public class TargetManager : MonoBehaviour
         PatternData pattern = patterns[randomPattern];
         float randomAngle = Random.Range(30, 60);
 
-        // Stops early when the wave ends. Spawning stops too once createdTargetCount reaches
-        // targetCount.
+        // Stops early when the wave ends, and is stopped if the next wave starts while it waits.
+        // Spawning stops too once createdTargetCount reaches targetCount.
         foreach (PatternData.Target target in pattern.targets)
         {
             if (!isGamePlaying) break;

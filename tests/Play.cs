@@ -31,7 +31,7 @@ public sealed class Play : IDisposable
         Console.SetOut(output);
         UnityEngine.Random.InitState(7);
         scene = new GameScene(this.prefs);
-        Set(scene.targetManager, "patternChange", -1);
+        Set(scene.targetManager, "patternChange", 0);
         foreach (LevelData level in scene.levels) level.bombRate = 0;
         setup?.Invoke(scene);
         scene.Wait(0);

@@ -87,6 +87,63 @@ public class RuleTests
     }
 
     [Fact]
+    public void APlateThrownAfterAMissIsFollowedAndTheMissCostsOneHeart()
+    {
+        using var play = new Play(setup: scene => Play.OnlyPattern(scene, Play.Entry(right, min, manuel, 0.3f), Play.Entry(right, min, min)));
+        play.scene.Play();
+        Assert.True(play.WaitFor(() => play.throws.Count == 1));
+        play.scene.Tap(true);
+        Assert.True(play.WaitFor(() => play.throws.Count == 2));
+        Assert.Same(play.throws[1].target.rigid, play.Shoot().rigid);
+        Assert.Equal(1, play.scene.ui.hearts.Count(heart => heart.sprite == play.scene.ui.heartOff));
+    }
+
+    [Fact]
+    public void APatternWaitingWhenItsWaveEndsThrowsNothingInTheNextWave()
+    {
+        using var play = new Play(setup: scene =>
+        {
+            scene.levels[0].successCount = 1;
+            Play.OnlyPattern(scene, Play.Entry(right, min, manuel, 7));
+        });
+        play.scene.Play();
+        play.Shoot();
+        int thrown = play.throws.Count;
+        play.scene.Wait(10);
+        Assert.Equal(thrown + 1, play.throws.Count);
+    }
+
+    [Fact]
+    public void APatternChanceOfZeroNeverRunsAPattern()
+    {
+        using var play = new Play(setup: scene =>
+        {
+            scene.patterns.Clear();
+            scene.levels[0].targetCount = 600;
+            scene.levels[0].levelWaves[0].minWait = scene.levels[0].levelWaves[0].maxWait = 0;
+        });
+        play.scene.Play();
+        play.scene.Wait(14);
+        Assert.Equal(600, play.throws.Count);
+    }
+
+    [Fact]
+    public void AOneTapHitThatEndsTheWaveLeavesTheOtherCrosshairsPlate()
+    {
+        using var play = new Play(setup: scene =>
+        {
+            scene.levels[0].successCount = 1;
+            Play.Set(scene.leftAim, "oneTapShoot", true);
+            Play.Set(scene.rightAim, "oneTapShoot", true);
+            Play.OnlyPattern(scene, Play.Entry(left, min, manuel, 0), Play.Entry(right, min, manuel, 5));
+        });
+        play.scene.Play();
+        Assert.True(play.WaitFor(() => play.Aims.All(Play.InSight)));
+        play.scene.Tap(true);
+        Assert.Equal(1, play.scene.levels[0].activeWaveIndex);
+    }
+
+    [Fact]
     public void BombsComeAtTheBombRateAndPlatesLookLikeTheirLevel()
     {
         PlayerPrefs.path = Play.FreshPrefs();

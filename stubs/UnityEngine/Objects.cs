@@ -38,6 +38,16 @@ namespace UnityEngine
             return (T)copies[original];
         }
 
+        /// <summary>
+        /// Takes the object and its children out of the scene.
+        /// </summary>
+        public static void Destroy(Object obj)
+        {
+            GameObject gameObject = obj as GameObject ?? ((Component)obj).gameObject;
+            PlayerLoop.objects.Remove(gameObject);
+            foreach (Transform child in gameObject.transform.children) Destroy(child.gameObject);
+        }
+
         public static T[] FindObjectsOfType<T>() where T : Object
         {
             return PlayerLoop.objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components).OfType<T>().ToArray();
