@@ -41,9 +41,8 @@ namespace UnityEngine
         /// <summary>
         /// Takes the object and its children out of the scene.
         /// </summary>
-        public static void Destroy(Object obj)
+        public static void Destroy(GameObject gameObject)
         {
-            GameObject gameObject = obj as GameObject ?? ((Component)obj).gameObject;
             PlayerLoop.objects.Remove(gameObject);
             foreach (Transform child in gameObject.transform.children) Destroy(child.gameObject);
         }
