@@ -12,9 +12,9 @@ public class AimManager : MonoBehaviour
         public bool isHited;
         public TargetManager.TargetObj target;
 
-        public Hit(float time, float position, TargetManager.TargetObj rightTarget)
+        public Hit(float time, float position, TargetManager.TargetObj targetObj)
         {
-            target = rightTarget;
+            target = targetObj;
             hitTime = time;
             hitPosition = position;
             isHited = false;
@@ -24,8 +24,7 @@ public class AimManager : MonoBehaviour
     {
         get
         {
-            float hitDistance = currentTarget.rigid.transform.localScale.x / 4.2f;
-            return hitDistance;
+            return currentTarget.rigid.transform.localScale.x / 4.2f;
         }
     }
     public enum AimSide
@@ -284,7 +283,7 @@ public class AimManager : MonoBehaviour
         Rigidbody2D target = currentTarget.rigid;
         float by = target.velocity.y;
         float ay = target.transform.position.y;
-        float _boundsY = -2f;
+        float boundsY = -2f;
 
         if (by > 0)
         {
@@ -292,7 +291,7 @@ public class AimManager : MonoBehaviour
             time += xtime;
             float yDistance = by * xtime + (-4.905f * (xtime * xtime));
             ay += yDistance;
-            float deltaY = ay - _boundsY;
+            float deltaY = ay - boundsY;
             float falltime = Mathf.Sqrt(2 * deltaY / 9.81f);
             time += falltime;
 
@@ -300,7 +299,7 @@ public class AimManager : MonoBehaviour
         }
         else
         {
-            float deltaY = ay - _boundsY;
+            float deltaY = ay - boundsY;
             float vf = Mathf.Sqrt((by * by) + (19.62f * deltaY));
             float fallTime = (vf - by) / 9.81f;
 
@@ -315,7 +314,6 @@ public class AimManager : MonoBehaviour
             yield break;
         }
         float exitTime = HitDistance / hit.target.rigid.velocity.magnitude;
-        exitTime *= 1f;
         yield return new WaitForSeconds(exitTime);
         if (currentTarget == null || currentTarget.rigid == null)
         {
@@ -339,7 +337,7 @@ public class AimManager : MonoBehaviour
     {
         while (aim.transform.position.y > aimDownPosition && isGamePlaying)
         {
-            aim.transform.position -= new Vector3(0, 1, 0) * Time.deltaTime;
+            aim.transform.position -= Vector3.up * Time.deltaTime;
             yield return new WaitForEndOfFrame();
         }
         if (isGamePlaying)
