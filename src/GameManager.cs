@@ -141,7 +141,7 @@ public class GameManager : MonoBehaviour
         score++;
         waveScore++;
         int targetScore = currentLevel.successCount;
-        int normScore = (int)(((float)waveScore / (float)currentLevel.successCount) * 100);
+        int normScore = (int)((float)waveScore / currentLevel.successCount * 100);
         ScoreChangedEvent.Invoke(waveScore, targetScore, normScore);
         if (waveScore >= currentLevel.successCount)
         {
