@@ -38,9 +38,7 @@ public class BackgroundManager : MonoBehaviour
                 return crack;
             }
             int indexer = GameManager.instance.CurrentLevelIndex % crackPrefabs.Count;
-            var tempc = crackPrefabs[indexer];
-            var tempc2 = Instantiate(tempc);
-            crackPool.Add(tempc2);
+            crackPool.Add(Instantiate(crackPrefabs[indexer]));
             return GetCrack;
         }
     }
@@ -61,9 +59,7 @@ public class BackgroundManager : MonoBehaviour
                 explosionPool.Remove(exp);
                 return exp;
             }
-            var tempc = explosionPrefab;
-            var tempc2 = Instantiate(tempc);
-            explosionPool.Add(tempc2);
+            explosionPool.Add(Instantiate(explosionPrefab));
             return GetExplosion;
         }
     }
