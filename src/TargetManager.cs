@@ -160,8 +160,8 @@ public class TargetManager : MonoBehaviour
         while (isGamePlaying && !isPattern)
         {
             // Redrawn every frame, so the effective wait tends toward the lower end of the range.
-            float getRandomWaitTime = Random.Range(waveData.minWait, waveData.maxWait);
-            if (Time.time - lastRandomCreateTime >= getRandomWaitTime + reloadWaitTime)
+            float randomWaitTime = Random.Range(waveData.minWait, waveData.maxWait);
+            if (Time.time - lastRandomCreateTime >= randomWaitTime + reloadWaitTime)
             {
                 // Random.Range(0, 100) gives 0-99, so a patternChange of 0 never triggers a pattern.
                 isPattern = Random.Range(0, 100) < patternChange;
@@ -293,7 +293,7 @@ public class TargetManager : MonoBehaviour
     /// Launches from the right screen edge toward the left. When the plate quota is reached, it
     /// ends the wave's spawning without spawning.
     /// </summary>
-    private void CreateRightTarget(float Speed, float angle, float scale, bool isBomb)
+    private void CreateRightTarget(float speed, float angle, float scale, bool isBomb)
     {
         if (createdTargetCount >= currentLevel.targetCount)
         {
@@ -317,7 +317,7 @@ public class TargetManager : MonoBehaviour
         // Rotating about Y only alters x and z, and z is ignored in 2D. So angle only changes the
         // horizontal speed share after normalizing; it does not aim.
         Vector3 targetForce = Quaternion.Euler(0, angle, 0) * new Vector3(-1, 1, 0);
-        targetForce = targetForce.normalized * Speed;
+        targetForce = targetForce.normalized * speed;
         target.AddForce(targetForce, ForceMode2D.Impulse);
 
         int spinFlag = Random.Range(0, 101) > 50 ? 1 : -1;
@@ -331,7 +331,7 @@ public class TargetManager : MonoBehaviour
         RightTargetCreatedEvent(newTarget);
     }
 
-    private void CreateLeftTarget(float Speed, float angle, float scale, bool isBomb)
+    private void CreateLeftTarget(float speed, float angle, float scale, bool isBomb)
     {
         if (createdTargetCount >= currentLevel.targetCount)
         {
@@ -351,7 +351,7 @@ public class TargetManager : MonoBehaviour
         target.transform.localScale = Vector3.one * scale;
 
         Vector3 targetForce = Quaternion.Euler(0, angle, 0) * new Vector3(1, 1, 0);
-        targetForce = targetForce.normalized * Speed;
+        targetForce = targetForce.normalized * speed;
         target.AddForce(targetForce, ForceMode2D.Impulse);
 
         int spinFlag = Random.Range(0, 101) > 50 ? 1 : -1;
